@@ -140,6 +140,19 @@ namespace CyneRex.Spintax.WordAi
 			}
 		}
 
+		public string Server
+		{
+			get
+			{
+				return this._cfgManager.AppSettings.Settings["server"].Value;
+			}
+
+			set
+			{
+				this.ChangeParameter("server", value);
+			}
+		}
+
 		public string DefaultAnswer
 		{
 			get
@@ -213,11 +226,11 @@ namespace CyneRex.Spintax.WordAi
 			{
 				// Regular.
 				case 0:
-					return this.SendRequest("https://wordai.com/users/regular-api.php", cfg, text, additionalParameters);
+					return this.SendRequest(string.Format("https://{0}/users/regular-api.php", cfg.Server), cfg, text, additionalParameters);
 
 				// Turning.
 				case 1:
-					return this.SendRequest("https://wordai.com/users/turing-api.php", cfg, text, additionalParameters);
+					return this.SendRequest(string.Format("https://{0}/users/turing-api.php", cfg.Server), cfg, text, additionalParameters);
 
 				default:
 					return cfg.DefaultAnswer;

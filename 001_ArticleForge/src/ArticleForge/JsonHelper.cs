@@ -27,9 +27,9 @@ namespace CyneRex.ArticleForge
             {
                 var serializer = new JavaScriptSerializer();
                 var parse = serializer.Deserialize<object>(input);
-                if (parse is object[])
+                if (parse is System.Collections.IList)
                 {
-                    var deserialize = serializer.Deserialize<object>(input) as object[];
+                    var deserialize = serializer.Deserialize<object>(input) as System.Collections.IList;
                     if (deserialize != null)
                     {
                         data = deserialize.OfType<Dictionary<string, object>>().ToArray();
