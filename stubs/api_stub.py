@@ -65,12 +65,13 @@ class Handler(BaseHTTPRequestHandler):
 
 
 def certificate():
+    # A subject of its own: Mono finds a trusted certificate by its subject, and other checkouts make their own.
     folder = os.path.join(os.path.dirname(os.path.abspath(__file__)), ".cert")
     cert, key = os.path.join(folder, "cert.pem"), os.path.join(folder, "key.pem")
     if not os.path.exists(cert):
         os.makedirs(folder, exist_ok=True)
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650", "-keyout", key,
-                        "-out", cert, "-subj", "/CN=localhost", "-addext", "subjectAltName=DNS:localhost"],
+                        "-out", cert, "-subj", "/CN=localhost/OU=" + os.urandom(4).hex(), "-addext", "subjectAltName=DNS:localhost"],
                        check=True, capture_output=True)
     subprocess.run(["cert-sync", "--user", cert], check=True, capture_output=True)
     return cert, key
