@@ -4,7 +4,6 @@
 namespace Backend.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Reflection;
@@ -24,13 +23,12 @@ namespace Backend.Tests
             return (IConfigurableSpintaxModule)Activator.CreateInstance(type);
         }
 
-        private static IConfigurableSpintaxModule Configure(string server, string key)
+        private static void Configure(string server, string key)
         {
             var module = CreateModule(typeof(ArticleForge).Assembly);
             module.GetType().GetProperty("Server").SetValue(module, server);
             module.SecretKey = key;
             module.DefaultAnswer = "no article";
-            return module;
         }
 
         [Fact]

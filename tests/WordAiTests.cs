@@ -9,14 +9,13 @@ namespace Backend.Tests
 
     public class WordAiTests
     {
-        private static IConfigurableSpintaxModule Configure(string password)
+        private static void Configure(string password)
         {
             var module = ArticleForgeTests.CreateModule(typeof(Spintaxer).Assembly);
             module.GetType().GetProperty("Server").SetValue(module, "localhost:8443");
             module.Login = "user@example.com";
             module.Password = password;
             module.DefaultAnswer = "no spin";
-            return module;
         }
 
         [Fact]

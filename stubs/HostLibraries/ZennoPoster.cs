@@ -11,7 +11,7 @@ namespace CyneRex.CommandCenter
     {
         /// <summary>
         /// POSTs <paramref name="content"/> to <paramref name="url"/> and returns the response body.
-        /// The arguments after <paramref name="timeout"/> have no use here: they are taken and ignored.
+        /// The proxy, the response type and the arguments after <paramref name="timeout"/> have no use here: they are taken and ignored.
         /// </summary>
         public static string HttpPost(
             string url,
