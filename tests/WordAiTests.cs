@@ -45,6 +45,14 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SpunTextKeepsNonAsciiCharacters()
+        {
+            Configure("secret");
+
+            Assert.Equal("{café|CAFÉ} {«мир»|«МИР»}", new Spintaxer().SpinTheArticle("café «мир»", 0, null));
+        }
+
+        [Fact]
         public void WrongPasswordGivesServersError()
         {
             Configure("wrong");

@@ -280,7 +280,7 @@ namespace CyneRex.Spintax.WordAi
 			request.ContentLength = postBytes.Length;
 			request.GetRequestStream().Write(postBytes, 0, postBytes.Length);
 
-			using (StreamReader st = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), ascci))
+			using (StreamReader st = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8))
 			{
 				return st.ReadToEnd();
 			}
