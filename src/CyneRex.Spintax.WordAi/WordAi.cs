@@ -216,7 +216,7 @@ namespace CyneRex.Spintax.WordAi
 		/// Implements spintax.
 		/// </summary>
 		/// <param name="text">An initial text.</param>
-		/// <param name="engineType">An engine type. 0 - regular, 1 - turning.</param>
+		/// <param name="engineType">An engine type. 0 - regular, 1 - turing.</param>
 		/// <param name="additionalParameters">Additional parameters.</param>
 		/// <returns>A result text.</returns>
 		public string SpinTheArticle(string text, int engineType, string additionalParameters)
@@ -228,7 +228,7 @@ namespace CyneRex.Spintax.WordAi
 				case 0:
 					return this.SendRequest(string.Format("https://{0}/users/regular-api.php", cfg.Server), cfg, text, additionalParameters);
 
-				// Turning.
+				// Turing.
 				case 1:
 					return this.SendRequest(string.Format("https://{0}/users/turing-api.php", cfg.Server), cfg, text, additionalParameters);
 
@@ -246,28 +246,28 @@ namespace CyneRex.Spintax.WordAi
 			request.Method = "POST";
 			request.ContentType = "application/x-www-form-urlencoded";
 			request.Timeout = cfg.ConnectionTimeout * 1000;
-			string escapesTextToSpin = HttpUtility.UrlEncode(textToSpin);
-			List<string> explodedParameters = new List<string>();
+			string escapedTextToSpin = HttpUtility.UrlEncode(textToSpin);
+			List<string> parameterNames = new List<string>();
 			var fullParameters = new List<string>();
 			if (! string.IsNullOrWhiteSpace(additionalParameters))
 			{
 				string[] parameters = additionalParameters.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 				fullParameters.AddRange(parameters);
 				fullParameters.RemoveAll(s => s.StartsWith("reftype") || s.StartsWith("zkey"));
-				explodedParameters.AddRange(parameters.Select(s => s.Substring(0, s.IndexOf('=')).ToLower()));
+				parameterNames.AddRange(parameters.Select(s => s.Substring(0, s.IndexOf('=')).ToLower()));
 			}
 
-			if (! explodedParameters.Contains("s"))
+			if (! parameterNames.Contains("s"))
 			{
-				fullParameters.Add(string.Format("s={0}", escapesTextToSpin));
+				fullParameters.Add(string.Format("s={0}", escapedTextToSpin));
 			}
 
-			if (! explodedParameters.Contains("email"))
+			if (! parameterNames.Contains("email"))
 			{
 				fullParameters.Add(string.Format("email={0}", HttpUtility.UrlEncode(cfg.Login)));
 			}
 
-			if (! explodedParameters.Contains("pass"))
+			if (! parameterNames.Contains("pass"))
 			{
 				fullParameters.Add(string.Format("pass={0}", HttpUtility.UrlEncode(cfg.Password)));
 			}
@@ -275,12 +275,11 @@ namespace CyneRex.Spintax.WordAi
 			// Always reftype=zenno and md5(reftype + email) key.
 			fullParameters.Add(string.Format("reftype=zenno&zkey={0}", GetMD5Hash("zenno" + cfg.Login)));
 
-			ASCIIEncoding ascci = new ASCIIEncoding();
-			byte[] postBytes = ascci.GetBytes(string.Join("&", fullParameters));
+			byte[] postBytes = Encoding.ASCII.GetBytes(string.Join("&", fullParameters));
 			request.ContentLength = postBytes.Length;
 			request.GetRequestStream().Write(postBytes, 0, postBytes.Length);
 
-			using (StreamReader st = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8))
+			using (StreamReader st = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8))
 			{
 				return st.ReadToEnd();
 			}
