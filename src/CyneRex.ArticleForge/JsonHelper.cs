@@ -29,7 +29,7 @@ namespace CyneRex.ArticleForge
                 var parse = serializer.Deserialize<object>(input);
                 if (parse is System.Collections.IList)
                 {
-                    var deserialize = serializer.Deserialize<object>(input) as System.Collections.IList;
+                    var deserialize = parse as System.Collections.IList;
                     if (deserialize != null)
                     {
                         data = deserialize.OfType<Dictionary<string, object>>().ToArray();
